@@ -499,8 +499,8 @@ namespace Verse
 
     public static class Widgets
     {
-        public static readonly Texture2D CheckboxOnTex = new Texture2D { name = "CheckOn" };
-        public static readonly Texture2D CheckboxOffTex = new Texture2D { name = "CheckOff" };
+        public static Texture2D CheckboxOnTex = new Texture2D { name = "CheckOn" };
+        public static Texture2D CheckboxOffTex = new Texture2D { name = "CheckOff" };
 
         public static void Label(Rect rect, string label)
         {
