@@ -38,9 +38,14 @@ public static class GameHost
         return new Material { name = path, shader = new Shader { name = "Map/Cutout" }, mainTexture = ContentFinder<Texture2D>.Loaded[path] };
     }
 
+    private static Graphic GraphicFor(string path)
+    {
+        return new Graphic { MatSingle = MaterialFor(path) };
+    }
+
     public static Thing Place(Thing thing, IntVec3 cell, string texPath)
     {
-        thing.Graphic = new Graphic { MatSingle = MaterialFor(texPath) };
+        thing.Graphic = GraphicFor(texPath);
         thing.DrawPos = new Vector3(cell.x, (float)thing.def.altitudeLayer, cell.z);
         Map.thingGrid.ThingsListAt(cell).Add(thing);
         return thing;
@@ -83,17 +88,17 @@ public static class GameHost
             equipment = new Pawn_EquipmentTracker { Primary = new Thing { def = ThingDefWithGraphic("Gun_Rifle", "Things/Rifle", AltitudeLayer.Item) } },
             story = new Pawn_StoryTracker { hairDef = new Def { defName = "Mop", label = "mop" } },
             style = new Pawn_StyleTracker { beardDef = new Def { defName = "BeardFull", label = "full beard" } },
-            Drawer = new Pawn_DrawTracker { renderer = new PawnRenderer { BodyGraphic = new Graphic { MatSingle = MaterialFor("Things/Pawn/Body") } } }
+            Drawer = new Pawn_DrawTracker { renderer = new PawnRenderer { BodyGraphic = GraphicFor("Things/Pawn/Body") } }
         }, PawnCell, "Things/Pawn/Body");
-        pawn.apparel.WornApparel.Add(new Apparel { def = parka, Graphic = new Graphic { MatSingle = MaterialFor("Things/Apparel/Parka_south") } });
-        pawn.equipment.Primary.Graphic = new Graphic { MatSingle = MaterialFor("Things/Rifle") };
+        pawn.apparel.WornApparel.Add(new Apparel { def = parka, Graphic = GraphicFor("Things/Apparel/Parka_south") });
+        pawn.equipment.Primary.Graphic = GraphicFor("Things/Rifle");
 
         ThingDef crate = ThingDefWithGraphic("Crate", "Things/Crate", AltitudeLayer.Building);
         crate.uiIconPath = "Things/Crate";
         Place(new MinifiedThing
         {
             def = ThingDefWithGraphic("MinifiedThing", "Things/Minified", AltitudeLayer.Item),
-            InnerThing = new Thing { def = crate, Graphic = new Graphic { MatSingle = MaterialFor("Things/Crate") } }
+            InnerThing = new Thing { def = crate, Graphic = GraphicFor("Things/Crate") }
         }, CrateCell, "Things/Minified");
     }
 

@@ -30,10 +30,10 @@ Find.WindowStack.Windows[0].Close();
 GameHost.RunDebugAction("Toggle UI texture click inspector");
 
 // A UI icon, loaded as the game loads them, drawn over a button background.
-Texture2D buttonBG = GameHost.Load("UI/Widgets/ButtonBG");
-Texture2D designate = GameHost.Load("UI/Designators/Deconstruct");
-ContentFinder<Texture2D>.Get("UI/Widgets/ButtonBG");
-ContentFinder<Texture2D>.Get("UI/Designators/Deconstruct");
+GameHost.Load("UI/Widgets/ButtonBG");
+GameHost.Load("UI/Designators/Deconstruct");
+Texture2D buttonBG = ContentFinder<Texture2D>.Get("UI/Widgets/ButtonBG");
+Texture2D designate = ContentFinder<Texture2D>.Get("UI/Designators/Deconstruct");
 Console.WriteLine("> Left click at (1030, 130) over a button");
 GameHost.PlayFrame(new Vector2(1030f, 130f), () =>
 {
