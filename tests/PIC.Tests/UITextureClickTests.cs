@@ -75,6 +75,13 @@ namespace PIC.Tests
         }
 
         [Fact]
+        public void APopupGivenNoTextureListShowsItsEmptyState()
+        {
+            Find.WindowStack.Add(new Window_UISourcePopup(new PIC_UISourcePopupData { textures = null }));
+            Assert.Contains("[Label] No UI textures captured under cursor.", Output(GameHost.DrawWindows));
+        }
+
+        [Fact]
         public void AClickFrameIsReportedOnce()
         {
             PIC_UITextureClickDebugger.Enabled = true;
