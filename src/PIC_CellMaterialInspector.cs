@@ -222,12 +222,13 @@ namespace PIC
                     layers.Count * rowHeight + 8f,
                     listOuter.height - 16f);
 
-            // The 16 pixels held back from the width leave room for the vertical scrollbar.
+            // The 28 pixels held back from the width are the scroll view's 6-pixel margins on
+            // both sides and 16 for the vertical scrollbar.
             Rect viewRect =
                 new Rect(
                     0f,
                     0f,
-                    listOuter.width - 16f,
+                    listOuter.width - 28f,
                     viewHeight);
 
             Widgets.BeginScrollView(

@@ -52,7 +52,7 @@ namespace PIC
             // Reserves 128 for the command block even when there are no details, plus 92 per row;
             // three rows give 404. The view is never shorter than the body minus 16.
             float viewHeight = 128f + (data.textures == null ? 0 : data.textures.Count) * 92f;
-            Rect view = new Rect(0f, 0f, bodyRect.width - 18f, Mathf.Max(viewHeight, bodyRect.height - 16f));
+            Rect view = new Rect(0f, 0f, bodyRect.width - 28f, Mathf.Max(viewHeight, bodyRect.height - 16f));
 
             Widgets.BeginScrollView(bodyRect.ContractedBy(6f), ref scroll, view);
 
