@@ -52,12 +52,10 @@ namespace PIC
                 return;
             }
 
-            Vector2 loc;
-            if (!(__args[0] is Vector2 l))
+            if (!(__args[0] is Vector2 loc))
             {
                 return;
             }
-            loc = l;
 
             float maxWidth = 9999f;
             if (__args[1] is float f)

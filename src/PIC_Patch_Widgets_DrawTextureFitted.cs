@@ -56,12 +56,10 @@ namespace PIC
                 return;
             }
 
-            Rect rect;
-            if (!(__args[0] is Rect r))
+            if (!(__args[0] is Rect rect))
             {
                 return;
             }
-            rect = r;
 
             Texture texture = __args[1] as Texture;
             if (texture == null)
