@@ -35,8 +35,8 @@ public static class PIC_ToggleOverlayUtility
         // Command_Toggle.isActive (Func<bool>)
         try
         {
-            object fieldValue = PIC_Reflection.GetMemberValue(command, "isActive") as System.Func<bool>;
-            if (fieldValue is System.Func<bool> func)
+            object fieldValue = PIC_Reflection.GetMemberValue(command, "isActive");
+            if (fieldValue is Func<bool> func)
             {
                 active = func();
                 stateKnown = true;
