@@ -180,7 +180,7 @@ namespace PIC
 
             Find.WindowStack.Add(new Window_UISourcePopup(popupData));
 
-            Log.Message("<color=#4AA3FF>[PIC] Gizmo / Command clicked\n" +
+            Log.Message("<color=" + PIC_DebugText.Blue + ">[PIC] Gizmo / Command clicked\n" +
                         details +
                         "\nUI textures under cursor: " + textures.Count + "</color>");
 

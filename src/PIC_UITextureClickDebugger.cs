@@ -195,7 +195,7 @@ namespace PIC
             StringBuilder sb = new StringBuilder();
             // The color tag opened here is closed by the last appended line, so the whole log
             // entry is tinted.
-            sb.AppendLine("<color=#4AA3FF>[PIC] UI texture candidates under cursor:");
+            sb.AppendLine("<color=" + PIC_DebugText.Blue + ">[PIC] UI texture candidates under cursor:");
             for (int i = 0; i < candidates.Count; i++)
             {
                 PIC_UITextureInfo info = candidates[i];
