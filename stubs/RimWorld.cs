@@ -1,6 +1,6 @@
 /*
- * Stand-in for the game's RimWorld, RimWorld.Planet, LudeonTK and Verse.Sound namespaces, which
- * are not served here: only the types and members that src/ uses, by name or by reflection. They
+ * Stand-in for the game's RimWorld, RimWorld.Planet and LudeonTK namespaces, which are not
+ * served here: only the types and members that src/ uses, by name or by reflection. They
  * hold what the host sets.
  */
 using System;
@@ -58,15 +58,5 @@ namespace LudeonTK
             this.category = category;
             this.label = label;
         }
-    }
-}
-
-namespace Verse.Sound
-{
-    /// <summary>
-    /// Only so that src/'s "using Verse.Sound;" resolves; src/ calls nothing here.
-    /// </summary>
-    public static class SoundStarter
-    {
     }
 }
